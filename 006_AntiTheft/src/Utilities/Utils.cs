@@ -71,8 +71,7 @@ namespace AntiTheft.Utilities
                 "Always-Aware Alarm Trace Switch");
 
             // Create full path name of where we think the validation file is located
-            string strBaseDirName = System.Reflection.Assembly.GetExecutingAssembly().Location.Substring(0,
-                System.Reflection.Assembly.GetExecutingAssembly().Location.LastIndexOf(@"\"));
+            string strBaseDirName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // Set configuration file path from settings obtained from app.config
             ConfigurationFilePath = Properties.Settings.Default.ConfigFilePath + @"\" + 
                 Properties.Settings.Default.ConfigFileName;
