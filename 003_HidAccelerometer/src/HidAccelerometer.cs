@@ -184,6 +184,35 @@ internal sealed partial class IAccelerometerEvent_EventProvider : IAccelerometer
     /// The source object must implement IConnectionPointContainer, or this cast throws
     /// InvalidCastException.
     /// </summary>
+    event IAccelerometerEvent_ReadingEventHandler IAccelerometerEvent_Event.Reading
+    {
+        add => add_Reading(value);
+        remove => remove_Reading(value);
+    }
+
+    event IAccelerometerEvent_HDProtectionEventHandler IAccelerometerEvent_Event.HDProtection
+    {
+        add => add_HDProtection(value);
+        remove => remove_HDProtection(value);
+    }
+
+    /// <summary>
+    /// Unadvises every sink still registered and releases the connection point.
+    /// </summary>
+    public void Finalize()
+    {
+        lock (this)
+        {
+            if (m_ConnectionPoint == null)
+                return;
+            foreach (IAccelerometerEvent_SinkHelper aEventSinkHelper in m_aEventSinkHelpers)
+                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+            Marshal.ReleaseComObject(m_ConnectionPoint);
+            m_ConnectionPoint = null;
+            m_aEventSinkHelpers = null;
+        }
+    }
+
     public IAccelerometerEvent_EventProvider(object pConnectionPoint) =>
         m_ConnectionPointContainer =
             (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)pConnectionPoint;
@@ -214,6 +243,22 @@ public class AccelerometerClass : IAccelerometer, Accelerometer, IAccelerometerE
     [MethodImpl(MethodImplOptions.InternalCall)]
     public virtual extern bool FindHidDevice([In] int lVendorId, [In] int lProductId);
 
+    [DispId(1610743809)]
+    public virtual extern int Insensitivity
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        set;
+    }
+
+    [DispId(1610743811)]
+    public virtual extern bool IsCalibrated
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1610743812)]
     [return: MarshalAs(UnmanagedType.Interface)]
@@ -230,6 +275,23 @@ public class AccelerometerClass : IAccelerometer, Accelerometer, IAccelerometerE
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1610743815)]
     public virtual extern bool Calibrate3();
+
+    [DispId(1610743816)]
+    public virtual extern int WakeInsensitivity
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        set;
+    }
+
+    [DispId(1610743818)]
+    public virtual extern string ConfigFile
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get;
+    }
 
     [DispId(1610743819)]
     [MethodImpl(MethodImplOptions.InternalCall)]
@@ -262,10 +324,21 @@ public class AccelerometerClass : IAccelerometer, Accelerometer, IAccelerometerE
         [In] ref float pReturnY,
         [In] ref float pReturnZ);
 
+    [DispId(1610743824)]
+    public virtual extern CalibrationDetails CalibrationDetails
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     [TypeLibFunc(TypeLibFuncFlags.FHidden)]
     [DispId(1610743829)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     public virtual extern void UpdateCalculationData();
+
+    public virtual extern event IAccelerometerEvent_ReadingEventHandler Reading;
+
+    public virtual extern event IAccelerometerEvent_HDProtectionEventHandler HDProtection;
 }
 
 [ComImport]
@@ -276,6 +349,22 @@ public interface IAccelerometer
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1610743808)]
     bool FindHidDevice([In] int lVendorId, [In] int lProductId);
+
+    [DispId(1610743809)]
+    int Insensitivity
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        set;
+    }
+
+    [DispId(1610743811)]
+    bool IsCalibrated
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1610743812)]
@@ -293,6 +382,23 @@ public interface IAccelerometer
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1610743815)]
     bool Calibrate3();
+
+    [DispId(1610743816)]
+    int WakeInsensitivity
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        set;
+    }
+
+    [DispId(1610743818)]
+    string ConfigFile
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get;
+    }
 
     [DispId(1610743819)]
     [MethodImpl(MethodImplOptions.InternalCall)]
@@ -320,10 +426,34 @@ public interface IAccelerometer
         [In] ref float pReturnY,
         [In] ref float pReturnZ);
 
+    [DispId(1610743824)]
+    CalibrationDetails CalibrationDetails
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     [DispId(1610743829)]
     [TypeLibFunc(TypeLibFuncFlags.FHidden)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     void UpdateCalculationData();
+}
+
+/// <summary>Coclass interface of the accelerometer: its methods and its events.</summary>
+[ComImport]
+[Guid("6670CA25-CFCE-4D70-93C8-2D1004EB7FFA")]
+[CoClass(typeof(AccelerometerClass))]
+public interface Accelerometer : IAccelerometer, IAccelerometerEvent_Event
+{
+}
+
+/// <summary>Calibration state of each axis, as the device reports it.</summary>
+[StructLayout(LayoutKind.Sequential, Pack = 4)]
+public struct CalibrationDetails
+{
+    public bool bCalibratedX;
+    public bool bCalibratedY;
+    public bool bCalibratedZ;
 }
 
 /// <summary>
@@ -345,6 +475,17 @@ public interface IAccelerometerEvent
     void HDProtection();
 }
 
+/// <summary>The managed events of IAccelerometerEvent, served by IAccelerometerEvent_EventProvider.</summary>
+[ComEventInterface(typeof(IAccelerometerEvent), typeof(IAccelerometerEvent_EventProvider))]
+[TypeLibType(TypeLibTypeFlags.FHidden)]
+[ComVisible(false)]
+public interface IAccelerometerEvent_Event
+{
+    event IAccelerometerEvent_ReadingEventHandler Reading;
+
+    event IAccelerometerEvent_HDProtectionEventHandler HDProtection;
+}
+
 /// <summary>
 /// Kept from COM so these delegates are used only by the managed event wrappers.
 /// </summary>
@@ -360,6 +501,41 @@ public delegate void IAccelerometerEvent_ReadingEventHandler(
 [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
 public interface IMeterReading
 {
+    [DispId(1610743808)]
+    ushort RawX
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743809)]
+    ushort RawY
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743810)]
+    ushort RawZ
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743811)]
+    bool IsCalibrated
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743815)]
+    float Magnitude
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     /// <summary>
     /// Raw axes are unsigned 16-bit values. The calibrated values and the magnitude are given
     /// together with a flag that marks the reading as calibrated.
@@ -386,6 +562,41 @@ public interface IMeterReading
 [ComImport]
 public class MeterReadingClass : IMeterReading, MeterReading
 {
+    [DispId(1610743808)]
+    public virtual extern ushort RawX
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743809)]
+    public virtual extern ushort RawY
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743810)]
+    public virtual extern ushort RawZ
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743811)]
+    public virtual extern bool IsCalibrated
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(1610743815)]
+    public virtual extern float Magnitude
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     [DispId(1610743824)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     public virtual extern void InitializeReading(
@@ -397,4 +608,12 @@ public class MeterReadingClass : IMeterReading, MeterReading
         [In] float fCalibratedY,
         [In] float fCalibratedZ,
         [In] float fMagnitude);
+}
+
+/// <summary>Coclass interface of one accelerometer reading.</summary>
+[ComImport]
+[Guid("E2759363-9C79-4A49-A200-9EFFC632D682")]
+[CoClass(typeof(MeterReadingClass))]
+public interface MeterReading : IMeterReading
+{
 }

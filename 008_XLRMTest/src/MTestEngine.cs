@@ -15,6 +15,7 @@ namespace XLRMTest
         int mSavedInsensitivity = 0;
 
         private AccelerometerUtil moAccelUtils = null;
+        private IAccelerometerEvent_EventProvider moEventProvider = null;
 
         public MTestEngine()
         {
@@ -135,6 +136,11 @@ namespace XLRMTest
 
         public void Dispose()
         {
+            if (moEventProvider != null)
+            {
+                moEventProvider.Dispose();
+                moEventProvider = null;
+            }
             if (moAccelUtils != null)
             {
                 moAccelUtils.Dispose();
@@ -176,6 +182,18 @@ namespace XLRMTest
                 // Polls for a key once per PollingRate milliseconds.
                 Thread.Sleep(Properties.XLRMTestSettings.Default.PollingRate);
             }
+        }
+
+        /// <summary>
+        /// Hooks OnAccelReading to the accelerometer's Reading event, then asks the device for
+        /// motion events. Mono has no [ComEventInterface] support, so the event provider is
+        /// subscribed to directly instead of through the accelerometer object.
+        /// </summary>
+        private void SetupEvents()
+        {
+            moEventProvider = new IAccelerometerEvent_EventProvider(moAccelUtils.moAccelerometer);
+            ((IAccelerometerEvent_Event)moEventProvider).Reading += new IAccelerometerEvent_ReadingEventHandler(OnAccelReading);
+            moAccelUtils.moAccelerometer.RegisterForMotion();
         }
 
         private static void OnAccelReading(MeterReading AccelReading)

@@ -11,7 +11,7 @@ namespace XLRMTest
             try
             {
                 Console.Title = "XLRMTest";
-                Console.WindowWidth = 95;
+                try { Console.WindowWidth = 95; } catch (NotSupportedException) { } // Mono's terminal console cannot resize
 
                 // With no arguments it prints usage, waits for a key and exits with 0.
                 if (args.Length < 1)
