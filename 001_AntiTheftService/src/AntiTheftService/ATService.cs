@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using System.Threading;
 using AntiTheftService.Properties;
 using System.Reflection;
-using AntiTheftUtils;
 
 namespace AntiTheftService
 {

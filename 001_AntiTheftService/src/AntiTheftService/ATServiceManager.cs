@@ -144,6 +144,7 @@ namespace AntiTheftService
 
                 StartMonitorThread();
                 BootEnabledArmingCheck();
+                InitPowerMonitoring();
 
                 melATLog.WriteEntry("Always-Aware Alarm Service Manager initialized.", EventLogEntryType.Information);
             }
@@ -227,6 +228,7 @@ namespace AntiTheftService
         public System.Threading.Thread mMonitorAlarmThread;
         public void StartMonitorThread()
         {
+            mExitEvent.Reset();
             mMonitorAlarmThread = new System.Threading.Thread(
                 new System.Threading.ParameterizedThreadStart(MonitorEventThreadProc));
             mMonitorAlarmThread.IsBackground = true;
@@ -256,6 +258,8 @@ namespace AntiTheftService
                 SensLogon.DisplayUnlock -= new SensLogonEventHandler(SensLogon_DisplayUnlock);
                 SensLogon.WindowsLogin -= new SensLogonEventHandler(SensLogon_WindowsLogin);
                 SensLogon.WindowsLogout -= new SensLogonEventHandler(SensLogon_WindowsLogout);
+                SensLogon.ScreenSaverStart -= new SensLogonEventHandler(SensLogon_ScreenSaverStart);
+                SensLogon.ScreenSaverStop -= new SensLogonEventHandler(SensLogon_ScreenSaverStop);
                 mbEventsAttached = false;
             }
         }
@@ -279,6 +283,8 @@ namespace AntiTheftService
                 SensLogon.DisplayUnlock += new SensLogonEventHandler(SensLogon_DisplayUnlock);
                 SensLogon.WindowsLogin += new SensLogonEventHandler(SensLogon_WindowsLogin);
                 SensLogon.WindowsLogout += new SensLogonEventHandler(SensLogon_WindowsLogout);
+                SensLogon.ScreenSaverStart += new SensLogonEventHandler(SensLogon_ScreenSaverStart);
+                SensLogon.ScreenSaverStop += new SensLogonEventHandler(SensLogon_ScreenSaverStop);
                 mbEventsAttached = true;
             } 
         }

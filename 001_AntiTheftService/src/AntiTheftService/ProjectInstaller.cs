@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Configuration.Install;
-using AntiTheftUtils;
 
 namespace AntiTheftService
 {

@@ -27,7 +27,8 @@ namespace AntiTheft.Utilities
         public enum AccelerometerMode
         {
             COMEvent,
-            Poll
+            Poll,
+            PASSIVE
         }
         public enum SensitivityThreshold
         {
