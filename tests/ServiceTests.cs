@@ -244,6 +244,16 @@ namespace AlwaysAware.Tests
             Eventually(() => AlarmState().Contains("OFF"), "the alarm-off event turns the alarm off");
         }
 
+        /// <summary>Sets the status in the configuration the manager holds, leaving the file as it is.</summary>
+        static void HeldStatus(string status)
+        {
+            ATServiceManager manager = ATServiceManager.GetATServiceManager();
+            FieldInfo configuration = typeof(ATServiceManager).GetField("moATConfiguration", BindingFlags.NonPublic | BindingFlags.Instance);
+            var held = ((ATConfiguration)configuration.GetValue(manager)).copy();
+            held.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = status;
+            configuration.SetValue(manager, held);
+        }
+
         [Fact]
         public void CustomCommand20046TurnsOffAnAlarmThatTheConfigurationSaysIsDisarmed()
         {
@@ -255,11 +265,7 @@ namespace AlwaysAware.Tests
             Assert.Contains("The Always-Aware Alarm Service Custom command invalid!", Log());
 
             // A DISARMED configuration that reached the manager without the alarm being turned off.
-            ATServiceManager manager = ATServiceManager.GetATServiceManager();
-            FieldInfo configuration = typeof(ATServiceManager).GetField("moATConfiguration", BindingFlags.NonPublic | BindingFlags.Instance);
-            var disarmed = ((ATConfiguration)configuration.GetValue(manager)).copy();
-            disarmed.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = "DISARMED";
-            configuration.SetValue(manager, disarmed);
+            HeldStatus("DISARMED");
 
             Call(service, "OnCustomCommand", 20046);
             Assert.Contains("OFF", AlarmState());
@@ -270,12 +276,9 @@ namespace AlwaysAware.Tests
         {
             Start();
             ATServiceManager manager = ATServiceManager.GetATServiceManager();
-            FieldInfo configuration = typeof(ATServiceManager).GetField("moATConfiguration", BindingFlags.NonPublic | BindingFlags.Instance);
             Func<string, bool> soundAlarmWhile = status =>
             {
-                var config = ((ATConfiguration)configuration.GetValue(manager)).copy();
-                config.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = status;
-                configuration.SetValue(manager, config);
+                HeldStatus(status);
                 return (bool)Call(manager, "SoundAlarm");
             };
 
