@@ -27,6 +27,7 @@ namespace AlwaysAware.Tests
             Environment.SetEnvironmentVariable("HIDACCEL_CALIBRATION", Path.Combine(folder, "calibration"));
             Environment.SetEnvironmentVariable("MANAGEDSENS_EVENTS", Path.Combine(folder, "sens"));
             Environment.SetEnvironmentVariable("VISTAAUDIO_LOG", Path.Combine(folder, "alarm.log"));
+            Environment.SetEnvironmentVariable("MANAGEMENT_EVENTS", folder);
             File.WriteAllText(Path.Combine(folder, "calibration"), "XYZ\n");
             Samples("0 0 1\n");
 
@@ -242,6 +243,39 @@ namespace AlwaysAware.Tests
             using (var alarmOff = EventWaitHandle.OpenExisting(@"Global\ALARMOFF_AT_EVENT"))
                 alarmOff.Set();
             Eventually(() => AlarmState().Contains("OFF"), "the alarm-off event turns the alarm off");
+        }
+
+        [Fact]
+        public void PowerEventsAfterTheInitDelayAreLoggedAndKeepTheSuspendState()
+        {
+            double initDelay = AntiTheftService.Properties.Settings.Default.InitDelayTime;
+            AntiTheftService.Properties.Settings.Default.InitDelayTime = 100;
+            try
+            {
+                Status("ARMED");
+                Start();
+                Eventually(() => Log().Contains("InitDelayProcessing completed"), "the power watcher starts");
+                ATServiceManager manager = ATServiceManager.GetATServiceManager();
+                string powerEvent = Path.Combine(folder, "Win32_PowerManagementEvent");
+
+                File.WriteAllText(powerEvent, "EventType=4\n");
+                Eventually(() => Log().Contains("Power Mode Changed = Entering Suspend, Event #: 4, BootAlarmStatus: ARMED"), "the suspend is logged");
+                Assert.True(manager.InSuspending);
+
+                string logged = Log();
+                File.WriteAllText(powerEvent, "EventType=7\n");
+                Eventually(() => !File.Exists(powerEvent), "the ignored event is taken");
+                Thread.Sleep(500);
+                Assert.Equal(logged, Log());
+
+                File.WriteAllText(powerEvent, "EventType=18\n");
+                Eventually(() => Log().Contains("Power Mode Changed = Resume Automatic, Event #: 18"), "the resume is logged");
+                Assert.False(manager.InSuspending);
+            }
+            finally
+            {
+                AntiTheftService.Properties.Settings.Default.InitDelayTime = initDelay;
+            }
         }
 
         /// <summary>Sets the status in the configuration the manager holds, leaving the file as it is.</summary>
