@@ -351,7 +351,7 @@ namespace AntiTheftService
 
         private bool ArmAlarm()
         {
-            bool bArmed = false;
+            bool bArmed = true;
 
             try
             {
@@ -363,8 +363,6 @@ namespace AntiTheftService
                     bArmed = loATConfig.save();
                 }
                 moAccelerometer.ArmWake();
-
-                bArmed = true;
             }
             catch (Exception e)
             {
@@ -398,27 +396,29 @@ namespace AntiTheftService
 
         private bool DisarmAlarm()
         {
-            bool bDisarmed = false;
+            bool bDisarmed = true;
             mbDisarming = true;
 
-            try
+            // The same lock as a motion event's SoundAlarm, so neither runs inside the other.
+            lock (this)
             {
-                moAccelerometer.DisarmWake();
-                moAlarm.Off();
-                if (moATConfiguration.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value != "DISARMED")
+                try
                 {
-                    melATLog.WriteEntry("DISARMED Always-Aware Alarm", EventLogEntryType.Information);
-                    AntiTheft.Utilities.ATConfiguration loATConfig = moATConfiguration.copy();
-                    loATConfig.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = "DISARMED";
-                    bDisarmed = loATConfig.save();
+                    moAccelerometer.DisarmWake();
+                    moAlarm.Off();
+                    if (moATConfiguration.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value != "DISARMED")
+                    {
+                        melATLog.WriteEntry("DISARMED Always-Aware Alarm", EventLogEntryType.Information);
+                        AntiTheft.Utilities.ATConfiguration loATConfig = moATConfiguration.copy();
+                        loATConfig.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = "DISARMED";
+                        bDisarmed = loATConfig.save();
+                    }
                 }
-
-                bDisarmed = true;
-            }
-            catch (Exception e)
-            {
-                melATLog.WriteEntry(e.ToString(), EventLogEntryType.Error);
-                bDisarmed = false;
+                catch (Exception e)
+                {
+                    melATLog.WriteEntry(e.ToString(), EventLogEntryType.Error);
+                    bDisarmed = false;
+                }
             }
             mbDisarming = false;
             return bDisarmed;
@@ -546,13 +546,15 @@ namespace AntiTheftService
 
         public void StopService()
         {
-            ServiceController sc = new ServiceController(AntiTheftService.Properties.Settings.Default.ATServiceName);
-            if (sc != null)
+            using (ServiceController sc = new ServiceController(AntiTheftService.Properties.Settings.Default.ATServiceName))
             {
-                if (sc.CanStop)
+                if (sc != null)
                 {
-                    sc.Stop();
-                    Dispose();
+                    if (sc.CanStop)
+                    {
+                        sc.Stop();
+                        Dispose();
+                    }
                 }
             }
 

@@ -173,20 +173,30 @@ namespace AntiTheftService {
 			throw new Exception("Unable to create the Accelerometer object");
 		}
 
-		// Both IDs are read as hexadecimal; a non-hex string throws FormatException and
-		// construction fails.
-		int vid = int.Parse(VendorId, System.Globalization.NumberStyles.HexNumber);
-		int pid = int.Parse(ProductId, System.Globalization.NumberStyles.HexNumber);
+		try
+		{
+			// Both IDs are read as hexadecimal; a non-hex string throws FormatException and
+			// construction fails.
+			int vid = int.Parse(VendorId, System.Globalization.NumberStyles.HexNumber);
+			int pid = int.Parse(ProductId, System.Globalization.NumberStyles.HexNumber);
 
 		
 
-		bool bdev = moAccelerometer.FindHidDevice(vid, pid);
+			bool bdev = moAccelerometer.FindHidDevice(vid, pid);
 
-		// A missing device stops construction instead of leaving an adapter that can never poll.
-		if	(bdev==false)
-			{
-			throw new Exception("Accelerometer device not found [VID=" + VendorId+ ",PID=" + ProductId +"]; check the configuration " );
-			}
+			// A missing device stops construction instead of leaving an adapter that can never poll.
+			if	(bdev==false)
+				{
+				throw new Exception("Accelerometer device not found [VID=" + VendorId+ ",PID=" + ProductId +"]; check the configuration " );
+				}
+		}
+		catch
+		{
+			// No adapter is made to Dispose, so the COM object is released here.
+			Marshal.ReleaseComObject(moAccelerometer);
+			moAccelerometer = null;
+			throw;
+		}
 
 
 		bool bCalibrated = moAccelerometer.IsCalibrated;

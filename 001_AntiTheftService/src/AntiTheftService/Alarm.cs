@@ -38,9 +38,9 @@ namespace AntiTheftService
 
 
         /// <summary>
-        /// Returns false without rethrowing when the native init fails, and status is already Off
-        /// at that point, so On() and Off() will still reach the native library after a failed
-        /// init.
+        /// Returns false without rethrowing when the native init fails. When only the wave file
+        /// is missing the status is Off and the alarm sounds the tone; after any other failure it
+        /// is NotInitialized, so On() and Off() do not reach the native library.
         /// </summary>
         public bool Init(string strWaveFileName)
         {
@@ -54,8 +54,8 @@ namespace AntiTheftService
 
             try
             {
-                // Status is set to Off before the native init, so it no longer reads
-                // NotInitialized even if AudioAdapter.Init throws.
+                // Status is set to Off before the native init; the catch below sets it back to
+                // NotInitialized unless only the wave file was not found.
                 meAlarmStatus = Status.Off;
                 try
                 {
@@ -68,6 +68,9 @@ namespace AntiTheftService
                             "Always-Aware Alarm Service - Alarm Init VistaAudoAdapter Exception: " +
                             e.ToString() + " Wave File: "+ strWaveFileName,
                             EventLogEntryType.Error);
+                    if (!(e is System.ComponentModel.Win32Exception w) ||
+                        w.NativeErrorCode != unchecked((int)AlwaysAwareAT.AudioAdapterIntf.AudioAdapter.E_FILE_NOT_FOUND))
+                        meAlarmStatus = Status.NotInitialized;
                     return false;
                 }
 
@@ -92,8 +95,8 @@ namespace AntiTheftService
 
         public void On()
         {
-            // Status is checked rather than bInitVAudio; Init sets the status to Off before it
-            // knows the native init worked.
+            // Status is checked rather than bInitVAudio; after a missing wave file the status is
+            // Off and the tone still sounds.
             if (meAlarmStatus == Alarm.Status.NotInitialized)
                 throw new System.Exception("Alarm has not been initialized (Alarm::Init)");
 

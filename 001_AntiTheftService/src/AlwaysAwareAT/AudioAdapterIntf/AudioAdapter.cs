@@ -46,7 +46,7 @@ namespace AlwaysAwareAT.AudioAdapterIntf
 				if (hr != S_OK)
 					throw
 						(hr == E_FILE_NOT_FOUND)
-                        ? new Win32Exception("VistaAudioAdapter - *** Wave file not found ****")
+                        ? new Win32Exception((int)hr, "VistaAudioAdapter - *** Wave file not found ****")
                         : new Win32Exception("VistaAudioAdapter - *** Unknow Error ****");
 			}
 
