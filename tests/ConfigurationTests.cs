@@ -43,6 +43,28 @@ namespace AlwaysAware.Tests
         }
 
         [Fact]
+        public void SavesFromSeveralThreadsAtOnceAllSucceedAndLeaveAWholeFile()
+        {
+            ATConfiguration config = Utils.GetATConfigurationObject();
+            string[] statuses = { "ARMED", "DISARMED", "TRIGGERED", "USERARMED" };
+            var saved = new bool[statuses.Length * 25];
+            var threads = new Thread[statuses.Length];
+            for (int t = 0; t < threads.Length; t++)
+            {
+                int first = t;
+                ATConfiguration copy = config.copy();
+                copy.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = statuses[t];
+                threads[t] = new Thread(() => { for (int i = first; i < saved.Length; i += statuses.Length) saved[i] = first % 2 == 0 ? copy.save() : copy.create(); });
+            }
+            foreach (Thread thread in threads) thread.Start();
+            foreach (Thread thread in threads) thread.Join();
+
+            Assert.All(saved, Assert.True);
+            var reread = (ATConfiguration)Utils.DeserializeObject(new FileInfo(Utils.ConfigurationFilePath), typeof(ATConfiguration));
+            Assert.Contains(Status(reread), statuses);
+        }
+
+        [Fact]
         public void CorruptFileIsDeletedAndRebuiltWithDefaults()
         {
             File.WriteAllText(Utils.ConfigurationFilePath, "<AlwaysAwareConfiguration><broken");

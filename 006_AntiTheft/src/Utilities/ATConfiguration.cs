@@ -33,7 +33,8 @@ namespace AntiTheft.Utilities
         /// </summary>
         public static System.Globalization.CultureInfo FloatNumberUSFormatter = new System.Globalization.CultureInfo("en-US");
         
-        private object moLock = null;
+        // One lock for every instance, since the service saves from copies.
+        private static readonly object moLock = new object();
         #endregion
         #region methods
         internal ATConfiguration() {}
@@ -46,11 +47,9 @@ namespace AntiTheft.Utilities
             try {
                 Trace.WriteLineIf(Utils.ATTraceSwitch.TraceInfo, "Saving Configuration file [" +
                                 Utils.ConfigurationFilePath + "] ...");
-                moLock = new object();
                 lock (moLock) {
                     rc = Utils.SerializeObject(Utils.ConfigurationFilePath, this);
                 }
-                moLock = null;
             }
             catch (System.Exception e) {
                 Trace.WriteLineIf(Utils.ATTraceSwitch.TraceError, e.ToString());
@@ -87,11 +86,9 @@ namespace AntiTheft.Utilities
             try {
                 Trace.WriteLineIf(Utils.ATTraceSwitch.TraceInfo, "Creating Configuration file [" +
                                 Utils.ConfigurationFilePath + "] ...");
-                moLock = new object();
                 lock (moLock) {
                     rc = Utils.SerializeObject(Utils.ConfigurationFilePath, this);
                 }
-                moLock = null;
             }
             catch (System.Exception e) {
                 Trace.WriteLineIf(Utils.ATTraceSwitch.TraceError, e.ToString());
