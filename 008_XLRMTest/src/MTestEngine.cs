@@ -67,6 +67,7 @@ namespace XLRMTest
                     Console.WriteLine("Accelerometer g-force:");
                     
                     while (Worker.IsAlive) ;
+                    moAccelUtils.PollStop();
                     
                     // restore normal Insensitivity
                     moAccelUtils.Insensitivity = Properties.XLRMTestSettings.Default.Insensitivity;

@@ -47,8 +47,8 @@ namespace XLRMTest
                 }
                 // TrimStart removes every leading '-', so "-3" and "--3" both give 3.
                 string TestRun = args[0].TrimStart(sete);
-                // Text that is not a number throws FormatException, which the general handler
-                // below reports.
+                // Text that is not a number throws FormatException, which the handler below
+                // reports as a failed conversion.
                 int tnumInput = Convert.ToInt32(TestRun);
                 int tTime = 0;
                 if (args.Length > 1)    // with time limit -t
@@ -64,11 +64,13 @@ namespace XLRMTest
                 }
 
                 // use MTestEngine to do the testing
-                MTestEngine mTest = new MTestEngine();
-                // Run only ever returns 0, so failures arrive here as exceptions.
-                retVal = mTest.Run(tnumInput, tTime);
+                using (MTestEngine mTest = new MTestEngine())
+                {
+                    // Run only ever returns 0, so failures arrive here as exceptions.
+                    retVal = mTest.Run(tnumInput, tTime);
+                }
             }
-            catch (ArgumentException ae)
+            catch (FormatException ae)
             {
                 System.Console.WriteLine("Error: Failed to convert the input test number" + "\n\tSource: " + ae.Source.ToString());
                 retVal = -1;
