@@ -32,7 +32,7 @@ namespace AntiTheftService
             moATSvcMgr = ATServiceManager.GetATServiceManager();
             // Logging is wired into the manager before Init or any other manager call, so their
             // entries go to this service's log.
-            moATSvcMgr.InitalizeEvenLogging(evtATService);
+            moATSvcMgr.InitializeEventLogging(evtATService);
 
             evtATService.WriteEntry("The Always-Aware Alarm Service CREATED", EventLogEntryType.Information);
         }
@@ -132,10 +132,10 @@ namespace AntiTheftService
         {
             evtATService.WriteEntry("The Always-Aware Alarm Custom Command.", EventLogEntryType.Information);
 
-            // Any code other than 20046 is logged as an error and otherwise ignored.
+            // Any code other than SVC_CHECK_ALARM_CMD is logged as an error and otherwise ignored.
             switch (command)
             {
-                case 20046:     // ResumeCheckAlarm
+                case AntiTheft.Utilities.Constants.SVC_CHECK_ALARM_CMD:
                     moATSvcMgr.OnResumeCheckAlarm(this, null);
                     break;
 

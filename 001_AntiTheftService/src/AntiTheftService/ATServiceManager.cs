@@ -44,7 +44,7 @@ namespace AntiTheftService
             return _ATServiceManager;
         }
 
-        public void InitalizeEvenLogging(EventLog log)
+        public void InitializeEventLogging(EventLog log)
         {
             if (log == null)
             {

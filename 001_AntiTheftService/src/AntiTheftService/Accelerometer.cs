@@ -25,8 +25,8 @@ namespace AntiTheftService {
 		public event MotionDetectedHandler	MotionDetected;// define the type of the event
 
 		// low and high threshold values
-		private float miSensitivityLow;
-		private float miSensitivityHigh;
+		private float mfSensitivityLow;
+		private float mfSensitivityHigh;
 
 		// hold the thresholds
 		private float[] marrfThresholds = new float[2];
@@ -41,9 +41,9 @@ namespace AntiTheftService {
     private bool bReportAccelNotCalibrated = false;
 
 		// records the previous motion
-		private DateTime mbPreviousMotionTime = DateTime.Now;
+		private DateTime mdtPreviousMotionTime = DateTime.Now;
 		private bool mbPreviousMotionDetected = false;
-		private int mMotionsSpanTime = 10000000; // arbitrarely assigned 10 Sec (100nsec based)
+		private int mMotionsSpanTime = 10000000; // 1 sec, in 100 ns ticks
 
 		private System.Timers.Timer mtPoll; // continuous mode polling timer
 
@@ -83,8 +83,8 @@ namespace AntiTheftService {
 		{
 			// Both unboxing casts require boxed floats; any other boxed type throws
 			// InvalidCastException.
-			miSensitivityHigh = (float) at_config.AntiTheftConfiguration.ShockDetectionSettings.HiSensitivity.valueObject; //single object
-			miSensitivityLow = (float) at_config.AntiTheftConfiguration.ShockDetectionSettings.LowSensitivity.valueObject;	//single object
+			mfSensitivityHigh = (float) at_config.AntiTheftConfiguration.ShockDetectionSettings.HiSensitivity.valueObject; //single object
+			mfSensitivityLow = (float) at_config.AntiTheftConfiguration.ShockDetectionSettings.LowSensitivity.valueObject;	//single object
 
 			CalculateThresholds();
 		}
@@ -107,7 +107,7 @@ namespace AntiTheftService {
 
 		public bool IsHandlerAttached()
 		{
-			return (MotionDetected == null?false:true);
+			return MotionDetected != null;
 		}
 
 		// arm when wake or plugged in
@@ -228,13 +228,13 @@ namespace AntiTheftService {
 		{
 			// A limit of zero or less counts as unset and falls back to the built-in default, so a
 			// configured 0 never disables a bound.
-			if ( miSensitivityLow > 0 ) {
-				marrfThresholds[0]	= miSensitivityLow;	
+			if ( mfSensitivityLow > 0 ) {
+				marrfThresholds[0]	= mfSensitivityLow;	
 			} else {
 				marrfThresholds[0] 	= Utils.Round(0.82f);
 			} 
-			if ( miSensitivityHigh > 0 ) {
-				marrfThresholds[1]	= miSensitivityHigh;
+			if ( mfSensitivityHigh > 0 ) {
+				marrfThresholds[1]	= mfSensitivityHigh;
 			} else {
 				marrfThresholds[1] 	= Utils.Round(1.05f);
 			}
@@ -295,19 +295,19 @@ namespace AntiTheftService {
 			DateTime recTime = DateTime.Now;
 			// The magnitude is copied before the COM reading is released, since the object must
 			// not be touched afterwards.
-			float fMgnitude = reading.Magnitude;
+			float fMagnitude = reading.Magnitude;
 
 			// release the readings
 			Marshal.ReleaseComObject(reading);
 			reading = null;
 
 			// check the threshold first 
-			if (  Utils.Round(fMgnitude) < marrfThresholds[0] ||
-						Utils.Round(fMgnitude) > marrfThresholds[1] ) {
+			if (  Utils.Round(fMagnitude) < marrfThresholds[0] ||
+						Utils.Round(fMagnitude) > marrfThresholds[1] ) {
 				// record the T and the Magnitude
 				System.Diagnostics.Trace.WriteLine("[ATService] - Shock Detected: ["
 													+ marrfThresholds[0] +
-													"].." + "[" + Utils.Round(fMgnitude) + 
+													"].." + "[" + Utils.Round(fMagnitude) + 
 													"].." + "[" + marrfThresholds[1] + "]");
 		
 				// then check if previous motion
@@ -315,24 +315,24 @@ namespace AntiTheftService {
 					// reset it
 					mbPreviousMotionDetected = false;
 
-					RaiseMotionDetectedEvent(fMgnitude);
+					RaiseMotionDetectedEvent(fMagnitude);
 				} else {
 					mbPreviousMotionDetected = true;
-					mbPreviousMotionTime = recTime;
-    			System.Diagnostics.Trace.WriteLine("Recorded the 1st motion - level: " + Utils.Round(fMgnitude));
+					mdtPreviousMotionTime = recTime;
+    			System.Diagnostics.Trace.WriteLine("Recorded the 1st motion - level: " + Utils.Round(fMagnitude));
 				}//end if - previous detected ?
 			}else{
 				if(mbPreviousMotionDetected == true)
 				{
-					 motionLength = recTime.Ticks - mbPreviousMotionTime.Ticks;
+					 motionLength = recTime.Ticks - mdtPreviousMotionTime.Ticks;
 
 					// With a span of 10,000,000 ticks, a first shock at 0 s and an in-range
 					// reading at 1.5 s (15,000,000 ticks) clear the pending shock.
 					if(motionLength > mMotionsSpanTime)
 					{
 						mbPreviousMotionDetected = false;
-						   System.Diagnostics.Trace.WriteLine("Reset 1st motion since: " + mbPreviousMotionTime.ToLongTimeString() 
-														  + " - current level: " + Utils.Round(fMgnitude) + " - elapsed time: " + motionLength.ToString() );
+						   System.Diagnostics.Trace.WriteLine("Reset 1st motion since: " + mdtPreviousMotionTime.ToLongTimeString() 
+														  + " - current level: " + Utils.Round(fMagnitude) + " - elapsed time: " + motionLength.ToString() );
 					}
 				}
 			}//end if-within threholds	
