@@ -65,14 +65,8 @@ internal sealed partial class IAccelerometerEvent_EventProvider : IAccelerometer
     /// </summary>
     private void Init()
     {
-        System.Runtime.InteropServices.ComTypes.IConnectionPoint point = null;
-        Guid guid = new Guid(new byte[16]
-        {
-            71, 184, 113, 21, 179, 187, 55, 78, 148, 216, 71, 180, 198, 173, 203,
-            113
-        });
-        m_ConnectionPointContainer.FindConnectionPoint(ref guid, out point);
-        m_ConnectionPoint = point;
+        Guid guid = typeof(IAccelerometerEvent).GUID;
+        m_ConnectionPointContainer.FindConnectionPoint(ref guid, out m_ConnectionPoint);
         m_aEventSinkHelpers = new System.Collections.ArrayList();
     }
 
