@@ -303,9 +303,9 @@ namespace AntiTheft.Utilities
                     // System.Single is parsed with en-US to match how it was written. Other types
                     // use the current culture.
                     if (mtType == System.Type.GetType("System.Single"))
-                        return (float)System.Convert.ChangeType(msValue, mtType, ATConfiguration.FloatNumberUSFormatter);
+                        return System.Convert.ChangeType(msValue, mtType, ATConfiguration.FloatNumberUSFormatter);
 
-                    return (object)System.Convert.ChangeType(msValue, mtType);
+                    return System.Convert.ChangeType(msValue, mtType);
                 }
                 catch (System.InvalidCastException) {
                     // InvalidCastException is rewrapped with the type name. FormatException and

@@ -86,7 +86,7 @@ namespace AntiTheft.Utilities
                 // GetValue returns null when the name is absent. That is the only case reported as
                 // false.
                 object value = rk.GetValue(name);
-                return (value == null) ? false : true;
+                return value != null;
             }
             catch (Exception) {
                 // throw up to caller
