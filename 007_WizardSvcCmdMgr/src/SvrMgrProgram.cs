@@ -61,7 +61,7 @@ namespace WizardSvcCmdMgr
                     case 0:
                         StartServices();
                         break;
-                    case (int)WaitHandle.WaitTimeout:
+                    case WaitHandle.WaitTimeout:
                         System.Console.WriteLine("WizardSvcCmdMgr App - *** timedout Exit event");
                         break;
                     default:
@@ -223,9 +223,7 @@ namespace WizardSvcCmdMgr
                     // TimeoutException makes this return false.
                     TimeSpan theTimeout = new TimeSpan(0, 0, 10);
 
-                    ServiceOp theOp = op;
-
-                    switch (theOp)
+                    switch (op)
                     {
                         case ServiceOp.Service_Stop:
                             // A service that cannot accept a stop, for example one already
