@@ -67,16 +67,16 @@ namespace XLRMTest
             mbReady = false;
 
             // search using Vendor-Id and Product-Id
-            Int32 tid = Int32.Parse(VendorId, NumberStyles.HexNumber);
+            Int32 vid = Int32.Parse(VendorId, NumberStyles.HexNumber);
             Int32 pid = Int32.Parse(ProductId, NumberStyles.HexNumber);
 
-            mbDeviceFound = moAccelerometer.FindHidDevice(tid, pid);
+            mbDeviceFound = moAccelerometer.FindHidDevice(vid, pid);
             if (mbDeviceFound != true)
             {
                 mbIsCalibrated = false;
 
                 Console.WriteLine("Accelerometer device not found [VID={0}, PID={1}]",
-                                    Convert.ToString(tid, 16),
+                                    Convert.ToString(vid, 16),
                                     Convert.ToString(pid, 16));
                 // Returns false here, and mtPoll stays null. PollStart and PollStop test mbReady
                 // before touching mtPoll, which relies on this.
@@ -88,7 +88,7 @@ namespace XLRMTest
             if (mbIsCalibrated != true)
             {
                 Console.WriteLine("Accelerometer device [VID={0}, PID={1}] found.\n\tWARNING: the device has not been calibrated",
-                                    Convert.ToString(tid, 16),
+                                    Convert.ToString(vid, 16),
                                     Convert.ToString(pid, 16));
             }
 
@@ -181,8 +181,8 @@ namespace XLRMTest
 
             if (moAccelerometer != null)
             {
-                CalibrationDetails calDetailsX = moAccelerometer.CalibrationDetails;
-                bOut = calDetailsX.bCalibratedY;
+                CalibrationDetails calDetailsY = moAccelerometer.CalibrationDetails;
+                bOut = calDetailsY.bCalibratedY;
             }
 
             return bOut;
@@ -226,8 +226,8 @@ namespace XLRMTest
             if (moAccelerometer != null)
             {
                 moAccelerometer.Calibrate2();
-                CalibrationDetails calDetailsZ = moAccelerometer.CalibrationDetails;
-                bOut = calDetailsZ.bCalibratedX;
+                CalibrationDetails calDetailsX = moAccelerometer.CalibrationDetails;
+                bOut = calDetailsX.bCalibratedX;
             }
 
             return bOut;
@@ -240,8 +240,8 @@ namespace XLRMTest
             if (moAccelerometer != null)
             {
                 moAccelerometer.Calibrate3();
-                CalibrationDetails calDetailsZ = moAccelerometer.CalibrationDetails;
-                bOut = calDetailsZ.bCalibratedY;
+                CalibrationDetails calDetailsY = moAccelerometer.CalibrationDetails;
+                bOut = calDetailsY.bCalibratedY;
             }
 
             return bOut;

@@ -39,14 +39,14 @@ namespace XLRMTest
                     throw new Exception("Invalid input argument format");
                 }
 
-                char[] sete = { '-' };
+                char[] testNumberPrefix = { '-' };
 
                 if (args[0].Length < 1)
                 {
                     throw new Exception("Missing the input test number");
                 }
                 // TrimStart removes every leading '-', so "-3" and "--3" both give 3.
-                string TestRun = args[0].TrimStart(sete);
+                string TestRun = args[0].TrimStart(testNumberPrefix);
                 // Text that is not a number throws FormatException, which the handler below
                 // reports as a failed conversion.
                 int tnumInput = Convert.ToInt32(TestRun);
@@ -57,9 +57,9 @@ namespace XLRMTest
                     {
                         throw new Exception("Invalid -t argument input");
                     }
-                    char[] sett = { '-', 't' };
+                    char[] testTimePrefix = { '-', 't' };
                     // Strips any leading run of '-' and 't' characters, so "-t30" gives 30.
-                    string testTime = args[1].TrimStart(sett);
+                    string testTime = args[1].TrimStart(testTimePrefix);
                     tTime = Convert.ToInt32(testTime);
                 }
 
