@@ -68,7 +68,7 @@ namespace TaskScheduler
             }
 
             // Get rid of existing Task
-            TaskSchedulerLib.Task newWIA_Task = null;
+            TaskSchedulerLib.Task newWizardTask = null;
             try
             {
                 foreach (TaskSchedulerLib.Task theTask in theSchedulerObj.Tasks)
@@ -79,11 +79,11 @@ namespace TaskScheduler
                         break;
                     }
                 }
-                newWIA_Task = theSchedulerObj.Tasks.NewTask(TheApp.Default.TaskName);
+                newWizardTask = theSchedulerObj.Tasks.NewTask(TheApp.Default.TaskName);
             }
             catch(System.ArgumentException)
             {
-                // On this path newWIA_Task stays null and is created again below.
+                // On this path newWizardTask stays null and is created again below.
                 Console.WriteLine("Task existed, delete it");
                 theSchedulerObj.Tasks.Delete(TheApp.Default.TaskName);
             }
@@ -95,31 +95,31 @@ namespace TaskScheduler
             // Configure new task
             try
             {
-                if (null == newWIA_Task)
+                if (null == newWizardTask)
                 {
-                    newWIA_Task = theSchedulerObj.Tasks.NewTask(TheApp.Default.TaskName);
+                    newWizardTask = theSchedulerObj.Tasks.NewTask(TheApp.Default.TaskName);
                 }
 
-                newWIA_Task.ApplicationName = commandStr;
-                newWIA_Task.Comment = TheApp.Default.TaskComment;
-                newWIA_Task.Creator = Environment.UserName;
+                newWizardTask.ApplicationName = commandStr;
+                newWizardTask.Comment = TheApp.Default.TaskComment;
+                newWizardTask.Creator = Environment.UserName;
                 // The task starts only in the logged-on user's session, with a window the wizard
                 // can show.
-                newWIA_Task.Flags = (TaskFlags.RunOnlyIfLoggedOn | TaskFlags.Interactive);
-                newWIA_Task.Hidden = false;
-                newWIA_Task.IdleWaitDeadlineMinutes = 20;
-                newWIA_Task.IdleWaitMinutes = 10;
+                newWizardTask.Flags = (TaskFlags.RunOnlyIfLoggedOn | TaskFlags.Interactive);
+                newWizardTask.Hidden = false;
+                newWizardTask.IdleWaitDeadlineMinutes = 20;
+                newWizardTask.IdleWaitMinutes = 10;
                 // The task is stopped if it is still running after 30 minutes.
-                newWIA_Task.MaxRunTime = new System.TimeSpan(0, 30, 0);
-                newWIA_Task.Parameters = TheApp.Default.TaskCommandArgs;
-                newWIA_Task.Priority = System.Diagnostics.ProcessPriorityClass.Normal;
-                newWIA_Task.WorkingDirectory = "c:\\";
-                newWIA_Task.Triggers.Add(new OnLogonTrigger());
+                newWizardTask.MaxRunTime = new System.TimeSpan(0, 30, 0);
+                newWizardTask.Parameters = TheApp.Default.TaskCommandArgs;
+                newWizardTask.Priority = System.Diagnostics.ProcessPriorityClass.Normal;
+                newWizardTask.WorkingDirectory = "c:\\";
+                newWizardTask.Triggers.Add(new OnLogonTrigger());
                 // A null password goes with RunOnlyIfLoggedOn above.
-                newWIA_Task.SetAccountInformation(Environment.UserName, null);
+                newWizardTask.SetAccountInformation(Environment.UserName, null);
 
                 // Save the task
-                newWIA_Task.Save();
+                newWizardTask.Save();
             }
             catch (COMException ex)
             {
